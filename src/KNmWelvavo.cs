@@ -131,7 +131,9 @@ namespace KNmWelvavoBD
 
         public Object AS_DataRequest(string ProviderName, Object Data)
         {
-            object[] p;
+            object[] p = null;
+            try
+            {
             if (!(Data is DBNull))
             {
                 // Any non-DBNull value must already be an object[]. Otherwise the cast throws
@@ -142,8 +144,6 @@ namespace KNmWelvavoBD
             {
                 p = new object[1] { "" };
             }
-            try
-            {
                 return com.AS_DataRequest(ProviderName, p);
             }
             catch (FaultException ex)

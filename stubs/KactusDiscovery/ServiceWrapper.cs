@@ -1,0 +1,18 @@
+// Stand-in for the maker's channel library: builds a WCF channel to the service valueB under the
+// application server's address valueA, over net.tcp, which carries the sessions the contract requires.
+using System;
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(new Uri(new Uri(valueA), valueB)));
+            Channel = factory.CreateChannel();
+        }
+    }
+}
