@@ -59,6 +59,12 @@ namespace AppServer
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
+        // A row's values joined by tabs, a NULL as empty.
+        static string Fields(SqliteDataReader reader)
+        {
+            return string.Join("\t", Enumerable.Range(0, reader.FieldCount).Select(i => Text(reader[i])));
+        }
+
         // Runs sql and gives a text packet of at most count rows (all when count is negative).
         static string Packet(string sql, IEnumerable<object> values, int count, out int rows)
         {
@@ -67,7 +73,7 @@ namespace AppServer
                 {
                     StringBuilder packet = new StringBuilder(string.Join("\t", Enumerable.Range(0, reader.FieldCount).Select(reader.GetName)));
                     for (rows = 0; (count < 0 || rows < count) && reader.Read(); rows++)
-                        packet.Append("\n").Append(string.Join("\t", Enumerable.Range(0, reader.FieldCount).Select(i => Text(reader[i]))));
+                        packet.Append("\n").Append(Fields(reader));
                     return packet.ToString();
                 }
         }
@@ -154,7 +160,7 @@ namespace AppServer
                             return reader.RecordsAffected;
                         List<object> rows = new List<object>();
                         while (reader.Read())
-                            rows.Add(string.Join("\t", Enumerable.Range(0, reader.FieldCount).Select(i => Text(reader[i]))));
+                            rows.Add(Fields(reader));
                         pDataOUT = rows.ToArray();
                         return rows.Count;
                     }
