@@ -43,9 +43,9 @@ namespace KNmWelvavoBD.Tests
         [Fact]
         public void ProgramLoginWhenTheServerHasGoneGivesZeroAndTheExceptionText()
         {
-            KNmWelvavo gateway = new KNmWelvavo();
+            KNmWelvavo gateway;
             using (AppServerProcess server = new AppServerProcess())
-                gateway.Set_Appserver(server.Address, "KNmWelvavoWCF");
+                gateway = server.Connect();
             object dataOut;
             string error;
             Assert.Equal(0, gateway.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
