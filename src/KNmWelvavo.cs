@@ -60,13 +60,10 @@ namespace KNmWelvavoBD
                     return DBNull.Value;
                 return Result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null)
-                    return DBNull.Value;
-                return Result;
+                throw new COMException(ex.GetType().FullName+(Message));
             }
             catch (System.Exception ex)
             {
@@ -533,15 +530,10 @@ namespace KNmWelvavoBD
                 pDataOUT = pData;
                 return res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-
-                object[] p = (object[])pDataIN;
-                object[] pData;
-                int res = com.EjecutarSQL(p, out pData, out pStError);
-                pDataOUT = pData;
-                return res;
+                throw new COMException(ex.GetType().FullName + "  " + (Message));
             }
             catch (System.Exception ex)
             {

@@ -1,5 +1,9 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KNmWelvavoBD.Tests
@@ -12,6 +16,19 @@ namespace KNmWelvavoBD.Tests
             string error;
             Assert.NotEqual(-1, gateway.EjecutarSQL(sqlAndParameters, out dataOut, out error));
             return (object[])dataOut;
+        }
+
+        /// <summary>
+        /// Keeps the server busy for some seconds on another session, so that gateway's next call,
+        /// which waits one second for an answer, times out after the server has taken it.
+        /// </summary>
+        static Task BusyServer(AppServerProcess server, KNmWelvavo gateway)
+        {
+            ((IContextChannel)typeof(KNmWelvavo).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gateway)).OperationTimeout = TimeSpan.FromSeconds(1);
+            KNmWelvavo other = server.Connect();
+            Task busy = Task.Run(() => Rows(other, "WITH RECURSIVE C(X) AS (SELECT 1 UNION ALL SELECT X + 1 FROM C WHERE X < 25000000) SELECT COUNT(*) FROM C"));
+            Thread.Sleep(500);
+            return busy;
         }
 
         [Fact]
@@ -76,6 +93,10 @@ namespace KNmWelvavoBD.Tests
                 string error;
                 Assert.Equal(-1, gateway.EjecutarSQL(new object[] { "SELECT * FROM NADA" }, out dataOut, out error));
                 Assert.Contains("NADA", error);
+                Task busy = BusyServer(server, gateway);
+                Assert.Throws<COMException>(() => Rows(gateway, "INSERT INTO T VALUES (2, 'dos')"));
+                busy.Wait();
+                Assert.Equal(new object[] { "2" }, Rows(gateway, "SELECT COUNT(*) FROM T"));
             }
         }
 
@@ -93,6 +114,10 @@ namespace KNmWelvavoBD.Tests
                 Assert.Equal(new object[] { "1\tuno", "2\tdos" }, Rows(gateway, "SELECT * FROM T"));
                 Assert.IsType<string>(gateway.AS_ApplyUpdates("T", "ID\tNOMBRE\n2\totra\n3\ttres", -1, out errorCount, ref ownerData));
                 Assert.Equal(1, errorCount);
+                Task busy = BusyServer(server, gateway);
+                Assert.Throws<COMException>(() => gateway.AS_ApplyUpdates("T", "ID\tNOMBRE\n4\tcuatro", -1, out errorCount, ref ownerData));
+                busy.Wait();
+                Assert.Equal(new object[] { "4" }, Rows(gateway, "SELECT COUNT(*) FROM T"));
             }
         }
 
@@ -196,10 +221,13 @@ namespace KNmWelvavoBD.Tests
             AppServerProcess server = new AppServerProcess();
             KNmWelvavo gateway = server.Connect();
             server.Dispose();
+            object ownerData = null;
+            object parameters = DBNull.Value;
+            int recsOut;
             using (server = new AppServerProcess("secreto", server.Address))
-                Assert.Equal(new object[] { "1" }, Rows(gateway, "SELECT 1"));
+                Assert.Equal("X\n1", gateway.AS_GetRecords("RMT", -1, out recsOut, 0, "SELECT 1 AS X", ref parameters, ref ownerData));
             using (server = new AppServerProcess("nueva", server.Address))
-                Assert.Equal("Usuario o clave incorrectos", Assert.Throws<COMException>(() => Rows(gateway, "SELECT 1")).Message);
+                Assert.Equal("Usuario o clave incorrectos", Assert.Throws<COMException>(() => gateway.AS_GetRecords("RMT", -1, out recsOut, 0, "SELECT 1 AS X", ref parameters, ref ownerData)).Message);
         }
 
         [Fact]
