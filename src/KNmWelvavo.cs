@@ -284,7 +284,9 @@ namespace KNmWelvavoBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the current channel without closing the previous one.
+            // The channel being replaced is aborted, so its connection is not left open.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             KactusDiscovery.ServiceWrapper<IKNmWelvavoWCF> serviceWrapper = new KactusDiscovery.ServiceWrapper<IKNmWelvavoWCF>(valueA, valueB); 
             com = serviceWrapper.Channel; 
         }
