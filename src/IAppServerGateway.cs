@@ -15,7 +15,7 @@ namespace KNmWelvavoBD
         /// <summary>
         /// Must be called first. It creates the channel that every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string serviceName);
         /// <summary>
         /// Must succeed before other calls. The input is kept for automatic re-login after a
         /// connection drop.

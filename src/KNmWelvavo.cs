@@ -24,8 +24,8 @@ namespace KNmWelvavoBD
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_address;
+        private string g_serviceName;
 
         /// <summary>
         /// Fixed text reported in place of the WCF message when a timeout or dropped connection is
@@ -275,19 +275,19 @@ namespace KNmWelvavoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_serviceName);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string address, string serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = address;
+            g_serviceName = serviceName;
             // The channel being replaced is aborted, so its connection is not left open.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            KactusDiscovery.ServiceWrapper<IKNmWelvavoWCF> serviceWrapper = new KactusDiscovery.ServiceWrapper<IKNmWelvavoWCF>(valueA, valueB); 
+            KactusDiscovery.ServiceWrapper<IKNmWelvavoWCF> serviceWrapper = new KactusDiscovery.ServiceWrapper<IKNmWelvavoWCF>(address, serviceName); 
             com = serviceWrapper.Channel; 
         }
 

@@ -1,5 +1,5 @@
-// Stand-in for the maker's channel library: builds a WCF channel to the service valueB under the
-// application server's address valueA, over net.tcp, which carries the sessions the contract requires.
+// Stand-in for the maker's channel library: builds a WCF channel to the service named serviceName
+// under the application server's address, over net.tcp, which carries the sessions the contract requires.
 using System;
 using System.ServiceModel;
 
@@ -9,9 +9,9 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string address, string serviceName)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(new Uri(new Uri(valueA), valueB)));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(new Uri(new Uri(address), serviceName)));
             Channel = factory.CreateChannel();
         }
     }
