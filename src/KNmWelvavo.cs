@@ -85,7 +85,7 @@ namespace KNmWelvavoBD
                 Params = "";
             }
             object[] p;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 p = (object[])Params;
             }
@@ -287,8 +287,7 @@ namespace KNmWelvavoBD
             // The channel being replaced is aborted, so its connection is not left open.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            KactusDiscovery.ServiceWrapper<IKNmWelvavoWCF> serviceWrapper = new KactusDiscovery.ServiceWrapper<IKNmWelvavoWCF>(address, serviceName); 
-            com = serviceWrapper.Channel; 
+            com = new KactusDiscovery.ServiceWrapper<IKNmWelvavoWCF>(address, serviceName).Channel;
         }
 
         public int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError)
@@ -349,9 +348,9 @@ namespace KNmWelvavoBD
             }
             try
             {
-                object[] pDataOutt;
-                int res = com.Generic(p, out pDataOutt);
-                pDataOUT = pDataOutt;
+                object[] pData;
+                int res = com.Generic(p, out pData);
+                pDataOUT = pData;
                 return res;
             }
             catch (FaultException ex)
@@ -460,8 +459,7 @@ namespace KNmWelvavoBD
             try
             {
                 object[] p = (object[])pDataIN;
-                int res = com.GenerarRMT(p);
-                return res;
+                return com.GenerarRMT(p);
             }
             catch (FaultException ex)
             {
@@ -550,13 +548,13 @@ namespace KNmWelvavoBD
         {
             if (null != this.com)
             {
-                if (((IClientChannel)(this.com)).State == CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)(this.com)).Abort();
+                    ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((ICommunicationObject)(this.com)).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
